@@ -45,7 +45,7 @@ namespace Uninstall.Controls
 		}
 
 		string MyTextValue = null;
-		LangText MyText = null;
+		LangText MyText = new LangText(null);
 
 		void DrarevexSettings_OnLanguageChanged()
 		{

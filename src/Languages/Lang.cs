@@ -229,6 +229,7 @@ namespace Uninstall.Languages
                 else if (C == '}')
                 {
                     Started = false;
+                    NewLine = false;
                     if (Code.Length == 0 || char.IsNumber(Code[0]))
                     {
                         Result.Append("{" + Code.ToString() + "}");
