@@ -33,7 +33,7 @@ namespace Uninstall.Tests
             Assert.True(Copy.HasExited);
             Assert.Equal("USEnglish French", Run.OnWindow((F, A) => string.Join(" ", Lang.GetLoaded()), null));
             Assert.Equal("Uninstall", Run.Button());
-            Run.OnWindow((F, A) => { F.Close(); return null; }, null);
+            Run.Close();
             Assert.Equal(0, Run.Exit());
         }
 
@@ -73,7 +73,7 @@ namespace Uninstall.Tests
             Assert.Equal(Product + " Uninstaller", Run.Title());
             Assert.True(Quiet.HasExited);
             Assert.True(Stubborn.HasExited);
-            Run.OnWindow((F, A) => { F.Close(); return null; }, null);
+            Run.Close();
         }
 
         [Fact]
@@ -107,7 +107,7 @@ namespace Uninstall.Tests
                 return "same";
             }, Product));
             Assert.Equal("Uninstall", Run.Button());
-            Run.OnWindow((F, A) => { F.Close(); return null; }, null);
+            Run.Close();
         }
 
         [Fact]
@@ -210,7 +210,7 @@ namespace Uninstall.Tests
             Assert.Equal(Product + " Uninstaller", Run.Title());
             Assert.Equal("Uninstall", Run.Button());
             Assert.Contains("<Language>USEnglish</Language>", File.ReadAllText(ProgramRun.SettingsFile));
-            Run.OnWindow((F, A) => { F.Close(); return null; }, null);
+            Run.Close();
         }
 
         [Fact]
@@ -246,7 +246,7 @@ namespace Uninstall.Tests
 
                 Assert.Equal("GET http://www.syvovan.co/XML.aspx?Task=Track&Page=%3FS%3DUninstaller%26T%3DUninstaller" +
                     "&Software=Drarevex%20Uninstaller%201.0.0.0 HTTP/1.1", ProgramRun.Request(Proxy, "Track"));
-                Run.OnWindow((F, A) => { F.Close(); return null; }, null);
+                Run.Close();
             }
             finally
             {

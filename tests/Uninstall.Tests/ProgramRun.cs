@@ -126,6 +126,11 @@ namespace Uninstall.Tests
             return OnWindow((F, A) => Convert.ToString(Button(F).GetType().GetProperty("Text", BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).GetValue(Button(F))), null);
         }
 
+        public void Close()
+        {
+            OnWindow((F, A) => { F.Close(); return null; }, null);
+        }
+
         public void Press()
         {
             OnWindow((F, A) => Press(Button(F)), null);
@@ -214,7 +219,6 @@ namespace Uninstall.Tests
             Directory.CreateDirectory(Folder);
             string Copy = Path.Combine(Folder, Name);
             File.Copy("/bin/sleep", Copy);
-            Process.Start("chmod", "+x \"" + Copy + "\"").WaitForExit();
             Process Started = Process.Start("/bin/sh", "-c '" + (IgnoreClose ? "trap \"\" TERM; " : "") + "exec \"$0\" 60' \"" + Copy + "\"");
             new Thread(() => Started.WaitForExit()) { IsBackground = true }.Start();
             Thread.Sleep(300);
