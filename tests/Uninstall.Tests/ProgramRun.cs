@@ -37,13 +37,10 @@ namespace Uninstall.Tests
             Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Path.Combine(Folder, "Desktop"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "Data"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Folder, "Registry"));
-            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("http_proxy")))
-            {
-                TcpListener Free = new TcpListener(IPAddress.Loopback, 0);
-                Free.Start();
-                Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)Free.LocalEndpoint).Port);
-                Free.Stop();
-            }
+            TcpListener Free = new TcpListener(IPAddress.Loopback, 0);
+            Free.Start();
+            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)Free.LocalEndpoint).Port);
+            Free.Stop();
             return Folder;
         }
 
