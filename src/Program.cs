@@ -22,7 +22,7 @@ namespace Uninstall
             }
             else
             {
-                ProductName = Path.GetFileNameWithoutExtension(Path.GetDirectoryName(Application.ExecutablePath));
+                ProductName = Path.GetFileName(Path.GetDirectoryName(Application.ExecutablePath));
             }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);

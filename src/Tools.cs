@@ -129,17 +129,18 @@ namespace Uninstall
             WebResponse Response = null;
             Response = Request.GetResponse();
             Stream ResponseStream = Response.GetResponseStream();
-            // The response is read in 128-byte blocks until Read returns 0. Each block is decoded
-            // on its own, so a multi-byte UTF-8 character split across two blocks comes out
-            // garbled.
+            // The response is read in 128-byte blocks until Read returns 0. One decoder reads them
+            // all, so a multi-byte UTF-8 character split across two blocks is kept whole.
             byte[] Block = new byte[128];
             int Count = 0;
-            System.Text.Encoding Encoder = System.Text.Encoding.UTF8;
+            System.Text.Decoder Decoder = System.Text.Encoding.UTF8.GetDecoder();
             System.Text.StringBuilder Builder = new StringBuilder();
             do
             {
                 Count = ResponseStream.Read(Block, 0, 128);
-                Builder.Append(Encoder.GetString(Block, 0, Count));
+                char[] Chars = new char[Decoder.GetCharCount(Block, 0, Count, Count == 0)];
+                Decoder.GetChars(Block, 0, Count, Chars, 0, Count == 0);
+                Builder.Append(Chars);
             }
             while (Count > 0);
 
@@ -380,13 +381,15 @@ namespace Uninstall
 
         public static void Save(string FileName, string Source)
         {
-            FileStream MyStream = FileOpenWrite(FileName);
-            StreamWriter MyWriter = new StreamWriter(MyStream);
-            // WriteLine adds a trailing line break after Source.
-            MyWriter.WriteLine(Source);
-            MyWriter.Close();
-            MyStream.Close();
-            MyStream.Dispose();
+            using (FileStream MyStream = FileOpenWrite(FileName))
+            {
+                StreamWriter MyWriter = new StreamWriter(MyStream);
+                // WriteLine adds a trailing line break after Source.
+                MyWriter.WriteLine(Source);
+                MyWriter.Close();
+                MyStream.Close();
+                MyStream.Dispose();
+            }
         }
 
         public static string Load(string FileName)
@@ -472,7 +475,7 @@ namespace Uninstall
                         // MainModule throws for processes this one can't inspect. The inner catch
                         // skips those and moves on to the rest.
                         path = Path.GetFileName(list[i].MainModule.FileName);
-                        if (path.StartsWith(Name) && path.EndsWith(".exe") && !path.EndsWith(".vshost.exe") && list[i] != Process.GetCurrentProcess())
+                        if (path.StartsWith(Name) && path.EndsWith(".exe") && !path.EndsWith(".vshost.exe") && list[i].Id != Process.GetCurrentProcess().Id)
                         {
                             while (!list[i].HasExited)
                             {
@@ -540,6 +543,7 @@ namespace Uninstall
                     {
                         Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mRegShellPath, false);
                         MyCommonDesktop = (string)key.GetValue("Common Desktop");
+                        key.Close();
                         int tmp = MyCommonDesktop.LastIndexOf('\\');
                         MyCommonDesktop = MyCommonDesktop.Substring(0, tmp) + "\\Desktop\\";
                         if (!Directory.Exists(MyCommonDesktop))
@@ -570,6 +574,7 @@ namespace Uninstall
                     {
                         Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mRegShellPath, false);
                         MyCommonData = (string)key.GetValue("Common Programs");
+                        key.Close();
                         MyCommonData += "\\";
                         if (!Directory.Exists(MyCommonData))
                         {

@@ -308,6 +308,12 @@ del """ + BatchEscape(BatchPath) +
             base.OnClosing(e);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            DrarevexSettings.OnLanguageChanged -= new VEmpty(DrarevexSettings_OnLanguageChanged);
+            base.Dispose(disposing);
+        }
+
         protected override void OnLoad(EventArgs e)
         {
             // Turning TopMost on and then off brings the window to the front once, without keeping

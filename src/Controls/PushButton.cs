@@ -30,6 +30,12 @@ namespace Uninstall.Controls
             DrarevexSettings.OnLanguageChanged += new VEmpty(DrarevexSettings_OnLanguageChanged);
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			DrarevexSettings.OnLanguageChanged -= new VEmpty(DrarevexSettings_OnLanguageChanged);
+			base.Dispose(disposing);
+		}
+
 		protected override void OnMouseEnter(EventArgs e)
 		{
 			MyOver = true;
@@ -143,7 +149,7 @@ namespace Uninstall.Controls
                 }
                 else
                 {
-                    this.MyHoldValue = !this.HoldValue;
+                    this.HoldValue = !this.HoldValue;
                 }
                 if (Click != null) Click(this);
 				Invalidate();

@@ -38,7 +38,7 @@ namespace Uninstall.Languages
             MyWords.Add("French", "Français");
             MyWords.Add("German", "Deutsch");
             MyWords.Add("Greek", "Ελληνικά");
-            MyWords.Add("HaitianCreole", "Kreyòl ayisyen pou dòktè je");
+            MyWords.Add("HaitianCreole", "Kreyòl ayisyen");
             MyWords.Add("Hebrew", "עברית");
             MyWords.Add("Hindi", "हिंदी");
             MyWords.Add("HmongDaw", "Hmoob Daw");

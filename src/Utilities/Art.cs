@@ -97,7 +97,8 @@ namespace Uninstall.Utilities
                 // The clip is narrowed to Box so the offset inner figure cannot spill outside it,
                 // and the caller's clip is restored afterwards.
                 Region OldClip = Canvas.Clip;
-                Canvas.Clip = new Region(Box);
+                Region BoxClip = new Region(Box);
+                Canvas.Clip = BoxClip;
 
                 GraphicsPath Shape = new GraphicsPath();
 
@@ -119,6 +120,9 @@ namespace Uninstall.Utilities
                 Canvas.FillPath(B, Shape);
 
                 Canvas.Clip = OldClip;
+                OldClip.Dispose();
+                BoxClip.Dispose();
+                Shape.Dispose();
             }
         }
 

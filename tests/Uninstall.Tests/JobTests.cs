@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Uninstall.Languages;
@@ -40,21 +41,26 @@ namespace Uninstall.Tests
         [Fact]
         public void StartsWithoutArgumentForTheFolderItSitsIn()
         {
-            string Product = ProgramRun.NewProduct();
+            string Company = ProgramRun.NewProduct();
+            string Product = Company + ".Suite";
             string Folder = Path.Combine(ProgramRun.Home, Product);
             Directory.CreateDirectory(Folder);
             File.Copy(Path.Combine(ProgramRun.Bin, "Uninstall.exe"), Path.Combine(Folder, "Uninstall.exe"));
+            Process Other = ProgramRun.Running(Company + " Server.exe", false);
             Process Copy = ProgramRun.Running(Product + ".exe", false);
-            // Main gives the folder's name to CloseApp, which closes the product's running copy.
+            // Main gives the folder's whole name, dot and all, to CloseApp, which closes the
+            // product's running copy and leaves the program that only shares its first part.
             Process Started = Process.Start("mono", "\"" + Path.Combine(Folder, "Uninstall.exe") + "\"");
             try
             {
                 Assert.True(Copy.WaitForExit(30000));
+                Assert.False(Other.WaitForExit(2000));
             }
             finally
             {
                 Started.Kill();
                 Started.WaitForExit();
+                Other.Kill();
             }
         }
 
@@ -246,6 +252,14 @@ namespace Uninstall.Tests
 
                 Assert.Equal("GET http://www.syvovan.co/XML.aspx?Task=Track&Page=%3FS%3DUninstaller%26T%3DUninstaller" +
                     "&Software=Drarevex%20Uninstaller%201.0.0.0 HTTP/1.1", ProgramRun.Request(Proxy, "Track"));
+
+                // The reply is read in 128-byte blocks; its two-byte characters cross their edges.
+                string Reply = "a" + new string('\u00e9', 200), Read = null;
+                Thread Download = new Thread(() => Read = Run.Call(A => Tools.DownloadText(A), "http://www.syvovan.co/Text"));
+                Download.Start();
+                ProgramRun.Request(Proxy, "/Text", Reply);
+                Assert.True(Download.Join(30000));
+                Assert.Equal(Reply, Read);
                 Run.Close();
             }
             finally

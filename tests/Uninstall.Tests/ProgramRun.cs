@@ -233,9 +233,10 @@ namespace Uninstall.Tests
         }
 
         /// <summary>
-        /// Gives the first line of the first request that reaches the proxy and holds Text.
+        /// Gives the first line of the first request that reaches the proxy and holds Text, and
+        /// answers that request with Reply, in UTF-8, when one is given.
         /// </summary>
-        public static string Request(TcpListener Listener, string Text)
+        public static string Request(TcpListener Listener, string Text, string Reply = null)
         {
             string Line = null;
             while (Line == null || !Line.Contains(Text))
@@ -243,7 +244,12 @@ namespace Uninstall.Tests
                 Assert.True(Listener.Server.Poll(20000000, SelectMode.SelectRead), "no request reached the proxy: " + Line);
                 using (TcpClient Client = Listener.AcceptTcpClient())
                 {
-                    Line = new StreamReader(Client.GetStream(), Encoding.ASCII).ReadLine();
+                    StreamReader Reader = new StreamReader(Client.GetStream(), Encoding.ASCII);
+                    Line = Reader.ReadLine();
+                    if (Reply == null || !Line.Contains(Text)) continue;
+                    while (!string.IsNullOrEmpty(Reader.ReadLine())) { }
+                    byte[] Answer = Encoding.UTF8.GetBytes("HTTP/1.0 200 OK\r\nContent-Length: " + Encoding.UTF8.GetByteCount(Reply) + "\r\n\r\n" + Reply);
+                    Client.GetStream().Write(Answer, 0, Answer.Length);
                 }
             }
             return Line;

@@ -1,9 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using Uninstall.Controls;
 using Uninstall.Languages;
+using Uninstall.Utilities;
 using Xunit;
 
 namespace Uninstall.Tests
@@ -94,6 +99,24 @@ namespace Uninstall.Tests
             {
                 foreach (Process Other in Others) Other.Kill();
             }
+        }
+
+        [Fact]
+        public void ToggleTurnedOffWithReturnIsNoLongerDrawnPressed()
+        {
+            PushButton Toggle = new PushButton { Hold = true, Size = new Size(40, 20) };
+            Bitmap Drawn = new Bitmap(40, 20);
+            ProgramRun.Press(Toggle);
+            Toggle.DrawToBitmap(Drawn, new Rectangle(0, 0, 40, 20));
+            Assert.Equal(ArtColors.Red.ToArgb(), Drawn.GetPixel(20, 10).ToArgb());
+
+            foreach (string Key in new[] { "OnKeyDown", "OnKeyUp" })
+            {
+                typeof(Control).GetMethod(Key, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Toggle, new object[] { new KeyEventArgs(Keys.Return) });
+            }
+            Toggle.DrawToBitmap(Drawn, new Rectangle(0, 0, 40, 20));
+            Assert.False(Toggle.HoldValue);
+            Assert.Equal(ArtColors.Green.ToArgb(), Drawn.GetPixel(20, 10).ToArgb());
         }
 
         [Fact]
