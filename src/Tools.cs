@@ -43,7 +43,7 @@ namespace Uninstall
         private static string mRegShellPath = "Software\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders";
 
         private static string MyCommonDesktop = null;
-        private static string MyCommonData = null;
+        private static string MyCommonStartMenu = null;
 
 
         /// <summary>
@@ -568,25 +568,25 @@ namespace Uninstall
         {
             get
             {
-                if(MyCommonData == null)
+                if(MyCommonStartMenu == null)
                 {
                     try
                     {
                         Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(mRegShellPath, false);
-                        MyCommonData = (string)key.GetValue("Common Programs");
+                        MyCommonStartMenu = (string)key.GetValue("Common Programs");
                         key.Close();
-                        MyCommonData += "\\";
-                        if (!Directory.Exists(MyCommonData))
+                        MyCommonStartMenu += "\\";
+                        if (!Directory.Exists(MyCommonStartMenu))
                         {
-                            Directory.CreateDirectory(MyCommonData);
+                            Directory.CreateDirectory(MyCommonStartMenu);
                         }
                     }
                     catch
                     {
-                        MyCommonData = "";
+                        MyCommonStartMenu = "";
                     }
                 }
-                return MyCommonData;
+                return MyCommonStartMenu;
             }
         }
 

@@ -78,8 +78,8 @@ namespace Uninstall.Controls
 
             // A quarter of the height is left empty above and below the bar. Height 30 gives 7, so
             // the bar runs from y=7 with height 30-1-14 = 15.
-            int FullHeight = (int)(Height * 0.25);
-            Rectangle FullRect = new Rectangle(0, FullHeight, Width - 1, Height - 1 - FullHeight - FullHeight);
+            int EmptyHeight = (int)(Height * 0.25);
+            Rectangle FullRect = new Rectangle(0, EmptyHeight, Width - 1, Height - 1 - EmptyHeight - EmptyHeight);
 
             // This is the fraction of the range reached. With Min 0, Max 100 and Value 25 it is
             // 0.25; across a 99 px bar that rounds to 25 px filled.
