@@ -83,8 +83,7 @@ namespace Uninstall
 
         public static WebRequest CreateWebRequest(string Url)
         {
-            WebRequest Request = null;
-            Request = WebRequest.Create(Url);
+            WebRequest Request = WebRequest.Create(Url);
             Request.Timeout = Tools.Timeout;
             Request.UseDefaultCredentials = true;
             if (Request is HttpWebRequest)
@@ -126,8 +125,7 @@ namespace Uninstall
                 RequestStream.Close();
             }
         
-            WebResponse Response = null;
-            Response = Request.GetResponse();
+            WebResponse Response = Request.GetResponse();
             Stream ResponseStream = Response.GetResponseStream();
             // The response is read in 128-byte blocks until Read returns 0. One decoder reads them
             // all, so a multi-byte UTF-8 character split across two blocks is kept whole.
@@ -520,7 +518,7 @@ namespace Uninstall
             string regkey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\" + Product;
             try
             {
-                uint Result = RegDeleteKeyEx(HKEY_LOCAL_MACHINE, regkey, KEY_WOW64_64KEY | KEY_ALL_ACCESS, 0);
+                RegDeleteKeyEx(HKEY_LOCAL_MACHINE, regkey, KEY_WOW64_64KEY | KEY_ALL_ACCESS, 0);
             }
             catch
             {

@@ -108,8 +108,7 @@ namespace Uninstall
                     // The new thread only marshals Install back onto the UI thread, so the
                     // uninstall itself runs on the UI thread. Pause keeps the window painting
                     // between steps.
-                    ThreadStart ThreadStart = new ThreadStart(OnTick);
-                    Thread T = new Thread(ThreadStart);
+                    Thread T = new Thread(new ThreadStart(OnTick));
                     T.Start();
                     break;
                 case InstallStates.Failed:
@@ -151,7 +150,6 @@ namespace Uninstall
             try
             {
 				string Dir = GetProgramFiles() + "\\SyvoVan\\";
-				string Path = GetProgramFiles() + "\\SyvoVan\\" + MyProductName + "\\";
 				string LinkMenu = Environment.GetFolderPath(Environment.SpecialFolder.StartMenu) + "\\Programs\\" + MyProductName + ".lnk";
                 string LinkDesktop = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" + MyProductName + ".lnk";
                 string ComLinkDesktop = Tools.CommonDesktop + "\\" + MyProductName + ".lnk";
@@ -348,22 +346,21 @@ del """ + BatchEscape(BatchPath) +
                 Version.Height * 0.9f, Brushes.Black, Version);
 
             Rectangle Viewer = new Rectangle(10, 75, ClientSize.Width - 20, 265);
-            Rectangle Text = Viewer;
         
             switch (State)
             {
 				case InstallStates.Warning:
                     Art.DrawTextLeft(e.Graphics, Lang.Get("UninstallInstructions",MyProductName), 
-                        16, Brushes.Black, Text);
+                        16, Brushes.Black, Viewer);
                     break;
                 case InstallStates.Failed:
-                    Art.DrawTextLeft(e.Graphics, MyError, 12.5f, Brushes.Black, Text);
+                    Art.DrawTextLeft(e.Graphics, MyError, 12.5f, Brushes.Black, Viewer);
                     break;
                 case InstallStates.Installing:
-                    Art.DrawTextLeft(e.Graphics, Lang.Get("Uninstalling"), 16, Brushes.Black, Text);
+                    Art.DrawTextLeft(e.Graphics, Lang.Get("Uninstalling"), 16, Brushes.Black, Viewer);
                     break;
                 case InstallStates.Finished:
-                    Art.DrawTextLeft(e.Graphics, Lang.Get("Complete"), 16, Brushes.Black, Text);
+                    Art.DrawTextLeft(e.Graphics, Lang.Get("Complete"), 16, Brushes.Black, Viewer);
                     break;
             }
 
