@@ -348,7 +348,7 @@ namespace Uninstall
 
             for (int i = 0; i < Text.Length; i++)
             {
-                int j = (int)Text[i];
+                int j = Text[i];
                 if (j >= 0x0591 && j <= 0x06FF)
                 {
                     return true;

@@ -258,11 +258,11 @@ namespace Uninstall
         {
             if (!Directory.Exists(Dir + MyProductName)) return;
 
-            string BatchPath = global::System.IO.Path.GetTempPath() + "uninws.bat";
+            string BatchPath = Path.GetTempPath() + "uninws.bat";
             string BatchCommands = "";
 
 
-            string[] Files = System.IO.Directory.GetFiles(Dir + MyProductName);
+            string[] Files = Directory.GetFiles(Dir + MyProductName);
             for(int i = 0;i<Files.Length;i++ )
             {
                 BatchCommands += @":Repeat" + i + @"

@@ -83,9 +83,9 @@ namespace Uninstall.Controls
 
             // This is the fraction of the range reached. With Min 0, Max 100 and Value 25 it is
             // 0.25; across a 99 px bar that rounds to 25 px filled.
-            double ProgressPercent = ((float)this.MyValue - (float)Min) / ((float)Max - (float)Min);
+            double ProgressPercent = ((float)this.MyValue - Min) / ((float)Max - Min);
 
-            int ProgressWidth = (int)Math.Round((double)FullRect.Width * ProgressPercent);
+            int ProgressWidth = (int)Math.Round(FullRect.Width * ProgressPercent);
 
             // When disabled, nothing is painted, so only the transparent background shows.
             if (Enabled)

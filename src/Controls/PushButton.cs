@@ -238,7 +238,7 @@ namespace Uninstall.Controls
             // The caption shrinks to fit TextRect, starting from the shared Art.TextHeight.
             if (!string.IsNullOrEmpty((string)this.Text))
             {
-                Uninstall.Utilities.Art.DrawBoldTextInCenter(e.Graphics, (string)this.Text, Uninstall.Utilities.Art.TextHeight, TextBrush, TextRect);
+                Art.DrawBoldTextInCenter(e.Graphics, (string)this.Text, Art.TextHeight, TextBrush, TextRect);
             }
         }
     }

@@ -60,7 +60,7 @@ namespace Uninstall.Utilities
                 int Corners = Corner * 2;
                 int MinSide = Math.Min(Box.Width, Box.Height);
 
-                if (Corners > MinSide * CornerFit * 2) Corners = (int)((float)MinSide * CornerFit * 2f);
+                if (Corners > MinSide * CornerFit * 2) Corners = (int)(MinSide * CornerFit * 2f);
                 if (Corners < 1) Corners = 1;
 
                 GraphicsPath Shape = new GraphicsPath();
@@ -91,7 +91,7 @@ namespace Uninstall.Utilities
                 int Corners = Corner * 2;
                 int MinSide = Math.Min(Box.Width, Box.Height);
 
-                if (Corners > MinSide * CornerFit * 2) Corners = (int)((float)MinSide * CornerFit * 2f);
+                if (Corners > MinSide * CornerFit * 2) Corners = (int)(MinSide * CornerFit * 2f);
                 if (Corners < 1) Corners = 1;
 
                 // The clip is narrowed to Box so the offset inner figure cannot spill outside it,
@@ -144,7 +144,7 @@ namespace Uninstall.Utilities
                 int Corners = Corner * 2;
                 int MinSide = Math.Min(Box.Width, Box.Height);
 
-                if (Corners > MinSide * CornerFit * 2) Corners = (int)((float)MinSide * CornerFit * 2f);
+                if (Corners > MinSide * CornerFit * 2) Corners = (int)(MinSide * CornerFit * 2f);
                 if (Corners < 1) Corners = 1;
 
                 GraphicsPath Shape = new GraphicsPath();
@@ -210,7 +210,7 @@ namespace Uninstall.Utilities
                 int Corners = Corner * 2;
                 int MinSide = Math.Min(Box.Width, Box.Height);
 
-                if (Corners > MinSide * CornerFit * 2) Corners = (int)((float)MinSide * CornerFit * 2f);
+                if (Corners > MinSide * CornerFit * 2) Corners = (int)(MinSide * CornerFit * 2f);
                 if (Corners < 1) Corners = 1;
 
                 GraphicsPath Shape = new GraphicsPath();
