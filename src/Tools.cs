@@ -135,7 +135,7 @@ namespace Uninstall
             System.Text.StringBuilder Builder = new StringBuilder();
             do
             {
-                Count = ResponseStream.Read(Block, 0, 128);
+                Count = ResponseStream.Read(Block, 0, Block.Length);
                 char[] Chars = new char[Decoder.GetCharCount(Block, 0, Count, Count == 0)];
                 Decoder.GetChars(Block, 0, Count, Chars, 0, Count == 0);
                 Builder.Append(Chars);
@@ -348,12 +348,12 @@ namespace Uninstall
             for (int i = Value.Length - 1; i > -1; i--)
             {
                 int Num = Value[i];
-                if (Num > 47 && Num < 58)
+                if (Num >= '0' && Num <= '9')
                 {
-                    Total += Multiplier * (Num - 48);
+                    Total += Multiplier * (Num - '0');
                     Multiplier *= 10;
                 }
-                else if (Num == 46)
+                else if (Num == '.')
                 {
                     Total = 0;
                     Multiplier = 1;

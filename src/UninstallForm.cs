@@ -336,7 +336,7 @@ del """ + BatchEscape(BatchPath) +
             Rectangle Header = new Rectangle(Buffer, Buffer, ClientSize.Width - 20, 33);
             Rectangle Version = new Rectangle(Buffer, Buffer + Header.Height + 2, ClientSize.Width - 20, 15);
             System.Version V = Tools.Version;
-            e.Graphics.DrawImage(Logo, 10, ClientSize.Height - 10 - Logo.Height, Logo.Width, Logo.Height);
+            e.Graphics.DrawImage(Logo, Buffer, ClientSize.Height - Buffer - Logo.Height, Logo.Width, Logo.Height);
             Art.DrawTextInCenterLeft(e.Graphics, "www.SyvoVan.co", Version.Height * 0.9f, Brushes.Black, 
 				new Rectangle(40, ClientSize.Height - 30, 150,20));
             Art.DrawTextInCenterLeft(e.Graphics, MyProductName + " " + Lang.Get("Uninstall"), 
@@ -345,7 +345,7 @@ del """ + BatchEscape(BatchPath) +
             Art.DrawTextInCenterLeft(e.Graphics, V.Major + "."+ V.Minor +"."+ V.Build, 
                 Version.Height * 0.9f, Brushes.Black, Version);
 
-            Rectangle Viewer = new Rectangle(10, 75, ClientSize.Width - 20, 265);
+            Rectangle Viewer = new Rectangle(Buffer, 75, ClientSize.Width - 20, 265);
         
             switch (State)
             {
